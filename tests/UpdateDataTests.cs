@@ -96,5 +96,53 @@ namespace GARRERIA.Tests
             Assert.Equal(121m, Sql("select PR_KEY from SYS_FIELD where FIELD_NAME='MENU_NAME'"));
             Assert.Equal(new[] { "Information" }, mCaptions.Distinct());
         }
+
+        [Theory]
+        [InlineData("1.95", "Information")]
+        [InlineData("abc", "Error")]
+        public void NoUpgradeAtCurrentOrUnreadableVersion(string version, string caption)
+        {
+            Sql("update SYS_VAR set VAR_VALUE='" + version + "'");
+
+            Run(MenuPackage());
+
+            Assert.Equal(new[] { caption }, mCaptions.Distinct());
+            Assert.Equal(0L, Sql("select count(*) from pg_tables where tablename='sys_menu'"));
+            Assert.Equal(3L, Sql("select count(*) from SYS_TABLE"));
+            Assert.Equal(version, Sql("select VAR_VALUE from SYS_VAR"));
+        }
+
+        [Fact]
+        public void FailedRestoreKeepsOldVersion()
+        {
+            DataSet ds = MenuPackage();
+            ds.Tables["SYSTABLE"].Rows.Add("SYS_UNKNOWN");
+
+            Run(ds);
+
+            Assert.Contains("Error", mCaptions);
+            Assert.Equal("1.90", Sql("select VAR_VALUE from SYS_VAR"));
+        }
+
+        [Fact]
+        public void CalculationsOnlyIntoEmptyTableAndRefusedGridRowsSkipped()
+        {
+            DataSet ds = Package("create table SYS_TRAN_CALCULATION (PR_KEY numeric(18,0) primary key, TRAN_ID varchar(20), FIELD_ID varchar(20));\n"
+                + "insert into SYS_TRAN_CALCULATION values (5, 'T1', 'F1'); insert into SYS_KEY values ('SYS_TRAN_CALCULATION', 1)\nGO\n"
+                + "create table SYS_GRIDINFO (PR_KEY numeric(18,0) primary key, FORM_NAME varchar(50), GRID_NAME varchar(50),"
+                + " COLUMN_NAME varchar(50), CAPTION varchar(50) not null); insert into SYS_KEY values ('SYS_GRIDINFO', 1)\n",
+                "SYS_TABLE,SYS_TRAN_CALCULATION,SYS_GRIDINFO");
+            Table(ds, "SYS_TABLE", "TABLE_NAME,ID_FIELD", "SYS_TRAN_CALCULATION,PR_KEY", "SYS_GRIDINFO,PR_KEY");
+            Table(ds, "SYS_TRAN_CALCULATION", "PR_KEY,TRAN_ID,FIELD_ID", "1,T1,F2");
+            // No CAPTION: the row is inserted with it empty, and the database refuses it.
+            Table(ds, "SYS_GRIDINFO", "PR_KEY,FORM_NAME,GRID_NAME,COLUMN_NAME", "1,F,G,C");
+
+            Run(ds);
+
+            Assert.Equal(1L, Sql("select count(*) from SYS_TRAN_CALCULATION"));
+            Assert.Equal(0L, Sql("select count(*) from SYS_GRIDINFO"));
+            Assert.Equal("1.95", Sql("select VAR_VALUE from SYS_VAR"));
+            Assert.DoesNotContain("Error", mCaptions);
+        }
     }
 }
