@@ -99,41 +99,41 @@ namespace GARRERIA.Update
 								// The counter is synced before restoring so that the new PR_KEY
 								// values start after the existing maximum.
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"TABLE_NAME,FIELD_NAME");
+								RestoreTableByFields(tcnn,tablename,"TABLE_NAME,FIELD_NAME");
 								break;
 							case "SYS_FORMINFO":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"FORM_NAME,OBJECT_NAME,PROPERTY_NAME");
+								RestoreTableByFields(tcnn,tablename,"FORM_NAME,OBJECT_NAME,PROPERTY_NAME");
 								break;
 							case "SYS_GRIDINFO":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"FORM_NAME,GRID_NAME,COLUMN_NAME");
+								RestoreTableByFields(tcnn,tablename,"FORM_NAME,GRID_NAME,COLUMN_NAME");
 								break;
 							case "SYS_TRAN_CONFIG":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"TRAN_ID,CONFIG_ID");
+								RestoreTableByFields(tcnn,tablename,"TRAN_ID,CONFIG_ID");
 								break;
 							case "SYS_TRAN_CALCULATION":
 								this.UpdateKey(tablename);
 								// SYS_TRAN_CALCULATION is only filled when the table is empty (see
-								// RestoreTable2).
-								RestoreTable2(tcnn,tablename,"TRAN_ID,FIELD_ID");
+								// RestoreEmptyTable).
+								RestoreEmptyTable(tcnn,tablename,"TRAN_ID,FIELD_ID");
 								break;
 							case "SYS_TRAN_DEFAULT":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"TABLE_NAME,TRAN_ID,FIELD_NAME,ORGANIZATION_ID");
+								RestoreTableByFields(tcnn,tablename,"TABLE_NAME,TRAN_ID,FIELD_NAME,ORGANIZATION_ID");
 								break;
 							case "SYS_TRAN_OUTPUT":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"TRAN_ID,OUTPUT_NAME");
+								RestoreTableByFields(tcnn,tablename,"TRAN_ID,OUTPUT_NAME");
 								break;
 							case "SYS_MENU_MAPPING":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"FUNCTION_ID,MENU_ID");
+								RestoreTableByFields(tcnn,tablename,"FUNCTION_ID,MENU_ID");
 								break;
 							case "SYS_TRAN_NO":
 								this.UpdateKey(tablename);
-								RestoreTable1(tcnn,tablename,"TRAN_ID,ORGANIZATION_ID,TRAN_YEAR");
+								RestoreTableByFields(tcnn,tablename,"TRAN_ID,ORGANIZATION_ID,TRAN_YEAR");
 								break;
 						}
 					}
@@ -187,7 +187,7 @@ namespace GARRERIA.Update
             }
         } 
 
-		private void RestoreTable1(XmlQuery cnn, string tablename, string listfield)
+		private void RestoreTableByFields(XmlQuery cnn, string tablename, string listfield)
 		{
 			try
 			{
@@ -252,7 +252,7 @@ namespace GARRERIA.Update
             }
         }
 
-		private void RestoreTable2(XmlQuery cnn, string tablename, string listfield)
+		private void RestoreEmptyTable(XmlQuery cnn, string tablename, string listfield)
 		{
 			try
 			{
