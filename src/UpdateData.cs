@@ -209,9 +209,7 @@ namespace GARRERIA.Update
                 DataTable sourcetbl = cnn.GetDataTableByQuery("select * from " + tablename + " where 1=1");
 				foreach (DataRow r in sourcetbl.Rows)
 				{
-					object[] key;
-                    object[] pk = (new object[list.Length]);
-                    key = pk;
+					object[] key = new object[list.Length];
                     for (int i = 0; i < list.Length; i++)
 					{
 						key[i] = r[list[i]];
@@ -277,9 +275,7 @@ namespace GARRERIA.Update
                     DataTable sourcetbl = cnn.GetDataTableByQuery("select * from " + tablename + " where 1=1");
                     foreach (DataRow r in sourcetbl.Rows)
                     {
-                        object[] key;
-                        object[] pk = (new object[list.Length]);
-                        key = pk;
+                        object[] key = new object[list.Length];
                         for (int i = 0; i < list.Length; i++)
                         {
                             key[i] = r[list[i]];
@@ -316,8 +312,7 @@ namespace GARRERIA.Update
 		{
 			try
 			{
-				string ver_curr;
-				ver_curr = mGARRERIAMain.SystemVars.GetSystemVars("VERSION").ToString().Trim();
+				string ver_curr = mGARRERIAMain.SystemVars.GetSystemVars("VERSION").ToString().Trim();
 
                 // A fixed "." separator lets the stored VERSION parse the same way under any
                 // Windows regional setting. A value that does not parse throws, and the outer
