@@ -394,7 +394,7 @@ namespace GARRERIA.Update
 			//Script file
 			string s="";
 			string filename = "scripts.txt";
-			System.Collections.ArrayList keys = new System.Collections.ArrayList();
+			System.Collections.ArrayList batches = new System.Collections.ArrayList();
 			StreamReader re;
 
 			if(Functions.FileExists(Functions.GetPathName() + filename) )
@@ -404,7 +404,7 @@ namespace GARRERIA.Update
 				// Lines are joined into batches split on lines reading only "GO" (any case). For
 				// example, "A", "B", "GO", "C" gives the batches " A B" and " C". Blank lines are
 				// dropped.
-				keys.Add(string.Empty);
+				batches.Add(string.Empty);
 				while(s!=null)
 				{
 					s=re.ReadLine();
@@ -413,10 +413,10 @@ namespace GARRERIA.Update
 						if(s.ToUpper().Trim()!="GO")
 						{
 							if(s.Trim().Length>0)
-								keys[keys.Count-1]+=" " + s;
+								batches[batches.Count-1]+=" " + s;
 						}
 						else
-							keys.Add(string.Empty);
+							batches.Add(string.Empty);
 					}
 				}
 				re.Close();
@@ -431,7 +431,7 @@ namespace GARRERIA.Update
 
                 // Views start a new batch so that a scripts.txt without a trailing GO does not
                 // merge into the first view. Empty batches are skipped below.
-                keys.Add(string.Empty);
+                batches.Add(string.Empty);
                 while (s!=null)
                 {
                     s=re.ReadLine();
@@ -440,16 +440,16 @@ namespace GARRERIA.Update
                         if(s.ToUpper().Trim()!="GO")
                         {
                             if(s.Trim().Length>0)
-                                keys[keys.Count-1]+=" " + s;
+                                batches[batches.Count-1]+=" " + s;
                         }
                         else
-                            keys.Add(string.Empty);
+                            batches.Add(string.Empty);
                     }
                 }
                 re.Close();
             }
             // All script batches run before any view batch, in file order.
-            foreach (string sc in keys)
+            foreach (string sc in batches)
             {
                 if(sc.Length>0)
                 {
