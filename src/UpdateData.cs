@@ -335,7 +335,7 @@ namespace GARRERIA.Update
 					// exist before metadata rows are copied into them. VERSION is written only
 					// after RestoreDM finishes, so a failure leaves the old version and the next
 					// run tries the whole upgrade again.
-					UpdateVersion();
+					RunScripts();
                     // Reloaded so that the cached system variables reflect anything the scripts
                     // changed.
                     mGARRERIAMain.SystemVars.ReLoadData();
@@ -389,7 +389,7 @@ namespace GARRERIA.Update
 
         }
 
-		private void UpdateVersion()
+		private void RunScripts()
 		{	
 			//Script file
 			string s="";
